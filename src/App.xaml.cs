@@ -1,0 +1,8 @@
+namespace OP710_RT;
+
+/// <summary>
+/// Interaction logic for App.xaml
+/// </summary>
+public partial class App : System.Windows.Application
+{
+}
