@@ -354,7 +354,11 @@ namespace OP710_RT
 
 		private void btnSetWavelength_Click(object sender, RoutedEventArgs e)
 		{
-			SetWavelength(ALL_CHANNELS, Convert.ToInt32(comboWavelength.Text));
+			int wave;
+			if (Int32.TryParse(comboWavelength.Text, out wave))
+				SetWavelength(ALL_CHANNELS, wave);
+			else
+				MessageBox.Show("Value: " + comboWavelength.Text + " is not a valid Wavelength.");
 		}
 
 		private void btnRemoteON_Click(object sender, RoutedEventArgs e)
