@@ -488,7 +488,7 @@ namespace OP710_RT
 						{ }
 					else if (type == "F1")
 					{
-						type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value.ToString();
+						type = Convert.ToString(xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value);
 						// A blank comment cell resets the label to its default, so reloading a
 						// template never leaves a caption from the previous one.
 						if (type != "")
@@ -502,7 +502,7 @@ namespace OP710_RT
 					}
 					else if (type == "F2")
 					{
-						type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value.ToString();
+						type = Convert.ToString(xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value);
 						if (type != "")
 						{
 							lblUserField2.Content = type;
@@ -514,7 +514,7 @@ namespace OP710_RT
 					}
 					else if (type == "F3")
 					{
-						type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value.ToString();
+						type = Convert.ToString(xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value);
 						if (type != "")
 						{
 							lblUserField3.Content = type;
@@ -526,7 +526,7 @@ namespace OP710_RT
 					}
 					else if (type == "F4")
 					{
-						type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value.ToString();
+						type = Convert.ToString(xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value);
 						if (type != "")
 						{
 							lblUserField4.Content = type;
@@ -538,7 +538,7 @@ namespace OP710_RT
 					}
 					else if (type == "F5")
 					{
-						type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value.ToString();
+						type = Convert.ToString(xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value);
 						if (type != "")
 						{
 							lblUserField5.Content = type;
@@ -550,7 +550,7 @@ namespace OP710_RT
 					}
 					else if (type == "F6")
 					{
-						type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value.ToString();
+						type = Convert.ToString(xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COMMENT].Value);
 						if (type != "")
 						{
 							lblUserField6.Content = type;
