@@ -853,7 +853,7 @@ namespace OP710_RT
 					comboWavelength.Items.Add(w[i].ToString());
 
 			//Set default Wavelength
-			SetWavelength(0, w[0]);
+			SetWavelength(ALL_CHANNELS, w[0]);
 
 			OP710.GetTemperature(ref temperature, 1);
 			lblTemperature.Content = temperature.ToString("F1") + " C";
