@@ -312,13 +312,11 @@ namespace OP710_RT
 		//     Set Wavelength
 		//
 		///////////////////////////////////////////////
-		private void SetWavelength(int channel, int w)
+		private void SetWavelength(int channel, int wave)
 		{
 			// A channel of ALL_CHANNELS (0) sets every channel; 1..24 sets one channel; any other
 			// value is ignored. Polling is paused so reads do not interleave with the
 			// active-channel switching.
-			int wave = w;
-
 			tmrReadPower.Stop();
 
 			if (channel == ALL_CHANNELS)
