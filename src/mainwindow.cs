@@ -474,7 +474,6 @@ namespace OP710_RT
 				if (Int32.TryParse(text, out ch))
 				{
 					string type;
-					string atw = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_COL].Value.ToString();
 					type = xlsTemplate.Worksheets[1].Cells[row, TEMPLATE_TYPE].Value.ToString();
 					if (type == "AB")
 					{
@@ -756,8 +755,6 @@ namespace OP710_RT
 			// A new list is built on each call and assigned to ItemsSource, so the grid picks up
 			// the change without needing a notifying collection.
 			List<MeasurementRow> rows = new List<MeasurementRow>();
-			MeasurementRow row = new MeasurementRow();
-			rows.Clear();
 			decimal ab;
 			decimal ba;
 			for (int i = 0; i < NUM_CHANNELS; i++)
